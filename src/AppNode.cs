@@ -399,9 +399,8 @@ namespace AllPrograms
         {
             if (Path.GetExtension(fi).ToLower().Equals(".lnk"))
             {
-                // Creates the Windows Script Host shell by class id at run time; CreateShortcut on
-                // an existing .lnk path reads that shortcut.
-                IWshRuntimeLibrary.IWshShell sh = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
+                // CreateShortcut on an existing .lnk path reads that shortcut.
+                IWshRuntimeLibrary.IWshShell sh = new IWshRuntimeLibrary.WshShell();
                 IWshRuntimeLibrary.IWshShortcut lnk = sh.CreateShortcut(fi) as IWshRuntimeLibrary.IWshShortcut;
                 return lnk;
             }
