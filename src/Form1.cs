@@ -388,10 +388,10 @@ namespace AllPrograms
         }
         private void PinUnpinTaskBar(string filePath, bool pin)
         {
-            // A missing file throws instead of returning. Callers get no fallback.
+            // A missing file, such as a target deleted since the tree was loaded, pins nothing.
             if (!System.IO.File.Exists(filePath))
             {
-                throw new System.IO.FileNotFoundException(filePath);
+                return;
             }
             dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
             string path = System.IO.Path.GetDirectoryName(filePath);

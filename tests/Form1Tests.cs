@@ -118,6 +118,14 @@ namespace AllPrograms.Tests
         }
 
         [Fact]
+        public void PinToTaskBarOfATargetDeletedSinceTheLoadPinsNothing()
+        {
+            show();
+            File.Delete(TestData.Dir + "/launch.exe");
+            call(form, typeof(Form1), "toTaskBar_Action", new MenuItem { Tag = node("Launch") }, EventArgs.Empty);
+        }
+
+        [Fact]
         public void LosingFocusMinimizesAtMostOnceASecondButNotWhileAltXIsHeld()
         {
             show();
