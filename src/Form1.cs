@@ -19,6 +19,7 @@ namespace AllPrograms
         private volatile bool minimizing;
 
         private LoadActivity loadActivity;
+        private ContextMenu contextMenu;
 
         // components for live Start Menu updates
         private FileSystemWatcher fswCommon, fswLocal;
@@ -281,7 +282,10 @@ namespace AllPrograms
                 {
                     return;
                 }
-                ContextMenu contextMenu = new ContextMenu();
+                // The previous menu is closed by now; disposing it frees its native menu handles.
+                if (contextMenu != null)
+                    contextMenu.Dispose();
+                contextMenu = new ContextMenu();
 
                 var toDesktop = new MenuItem("Copy to Desktop", toDesktop_Action);
                 toDesktop.Tag = node;
