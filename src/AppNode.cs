@@ -238,7 +238,7 @@ namespace AllPrograms
                 if (sourceFile.Equals(""))
                 {
                     string t2 = lnk.IconLocation;
-                    int g = t2.LastIndexOf(".exe");
+                    int g = t2.ToLower().LastIndexOf(".exe");
                     if (g < 0)
                     {
                         sourceFile = null;
