@@ -237,15 +237,15 @@ namespace AllPrograms
                 // there are lnk files with null for a target and an encoded source file in the icon
                 if (sourceFile.Equals(""))
                 {
-                    string t2 = lnk.IconLocation;
-                    int g = t2.ToLower().LastIndexOf(".exe");
-                    if (g < 0)
+                    string iconLocation = lnk.IconLocation;
+                    int exeIndex = iconLocation.ToLower().LastIndexOf(".exe");
+                    if (exeIndex < 0)
                     {
                         sourceFile = null;
                     }
                     else
                     {
-                        sourceFile = t2.Substring(0, g + 4);
+                        sourceFile = iconLocation.Substring(0, exeIndex + 4);
                     }
                 }
                 if (this.sourceFile != null)
@@ -344,11 +344,11 @@ namespace AllPrograms
             {
                 // Items whose target matches one of these system paths are marked to be hidden;
                 // the test is case-insensitive.
-                bool t1 = this.target.ToLower().Contains(":\\windows\\filemanager\\") || this.target.ToLower().Contains(":/windows/filemanager/");
-                bool t2 = this.target.ToLower().Contains(":\\windows\\camera\\") || this.target.ToLower().Contains(":/windows/camera/");
-                bool t3 = this.target.ToLower().EndsWith(":\\windows\\helppane.exe") || this.target.ToLower().EndsWith(":/windows/helppane.exe");
+                bool fileManager = this.target.ToLower().Contains(":\\windows\\filemanager\\") || this.target.ToLower().Contains(":/windows/filemanager/");
+                bool camera = this.target.ToLower().Contains(":\\windows\\camera\\") || this.target.ToLower().Contains(":/windows/camera/");
+                bool helpPane = this.target.ToLower().EndsWith(":\\windows\\helppane.exe") || this.target.ToLower().EndsWith(":/windows/helppane.exe");
 
-                omit = t1 || t2 || t3;
+                omit = fileManager || camera || helpPane;
             }
         }
 
