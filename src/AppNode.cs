@@ -69,26 +69,25 @@ namespace AllPrograms
             if (!folder) return;
 
             // Copy the child nodes.
-            TreeNodeCollection tnc = Nodes;
-            ArrayList temp1 = new ArrayList();
-            for (int i = 0; i < tnc.Count; i++)
+            ArrayList children = new ArrayList();
+            for (int i = 0; i < Nodes.Count; i++)
             {
-                temp1.Add(tnc[i]);
+                children.Add(Nodes[i]);
             }
 
             // Rebuild children array for this folder - eliminate duplicates.
             Nodes.Clear();
-            ArrayList temp2 = new ArrayList();
-            for (int i = 0; i < temp1.Count; i++)
+            ArrayList unique = new ArrayList();
+            for (int i = 0; i < children.Count; i++)
             {
-                AppNode an1 = (AppNode)temp1[i];
+                AppNode an1 = (AppNode)children[i];
                 int j = 0;
                 bool found = false;
                 // Two nodes are duplicates only when both name and folder flag match, so a file
                 // and a folder of the same name are both kept.
-                while (j < temp2.Count && !found)
+                while (j < unique.Count && !found)
                 {
-                    AppNode an2 = (AppNode)temp2[j];
+                    AppNode an2 = (AppNode)unique[j];
                     // folders can be equal. If folders are equal, merge them.
                     // If files are equal, drop the duplicate.
                     if (an2.name.Equals(an1.name) && an2.folder == an1.folder)
@@ -97,11 +96,9 @@ namespace AllPrograms
                         // deduplicated when that folder is cleaned below.
                         if (an1.folder)
                         {
-                            TreeNodeCollection tnc1 = an1.Nodes;
-                            for (int k = 0; k < tnc1.Count; k++)
+                            for (int k = 0; k < an1.Nodes.Count; k++)
                             {
-                                AppNode an2a = (AppNode)tnc1[k];
-                                an2.Nodes.Add(an2a);
+                                an2.Nodes.Add(an1.Nodes[k]);
                             }
                         }
                         found = true;
@@ -110,16 +107,16 @@ namespace AllPrograms
                 }
                 if (!found)
                 {
-                    temp2.Add(an1);
+                    unique.Add(an1);
                 }
             }
 
             // sort the children
-            temp2.Sort();
+            unique.Sort();
 
-            for (int i = 0; i < temp2.Count; i++)
+            for (int i = 0; i < unique.Count; i++)
             {
-                AppNode an = (AppNode)temp2[i];
+                AppNode an = (AppNode)unique[i];
                 // clean the children
                 an.clean();
                 Nodes.Add(an);
@@ -147,17 +144,16 @@ namespace AllPrograms
         public string replaceFirst(string aString, string oldValue, string newValue)
         {
             // replaces the first occurrence of oldValue in aString by newValue
-            string str = aString;
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(aString))
                 return string.Empty;
             if (string.IsNullOrEmpty(oldValue))
-                return str;
+                return aString;
             if (string.IsNullOrEmpty(newValue))
                 newValue = string.Empty;
-            int idx = str.IndexOf(oldValue);
+            int idx = aString.IndexOf(oldValue);
             if (idx < 0)
-                return str; // there is no occurrence of oldValue in aString
-            return str.Remove(idx, oldValue.Length).Insert(idx, newValue);
+                return aString; // there is no occurrence of oldValue in aString
+            return aString.Remove(idx, oldValue.Length).Insert(idx, newValue);
         }
 
         public void setLinkItems()
